@@ -185,7 +185,7 @@ namespace Jotunn.Managers
             m_conversions.Add(conversion);
         }
 
-        // Host: ObjectDB is ready; everything added so far goes into it, then OnItemsRegistered is raised.
+        // Host: ObjectDB is ready; what was added since the last call goes into it, then OnItemsRegistered is raised.
         public void ObjectDBReady()
         {
             ObjectDB db = ObjectDB.instance;
@@ -215,6 +215,9 @@ namespace Jotunn.Managers
                     m_producedItems = config.ProducedItems,
                 });
             }
+            m_effects.Clear();
+            m_items.Clear();
+            m_conversions.Clear();
             OnItemsRegistered?.Invoke();
         }
     }

@@ -114,7 +114,6 @@ public class StatusEffect : ScriptableObject
     public string m_name = "";
     public float m_ttl;
     protected float m_time;
-    protected Character m_character;
 
     public int NameHash()
     {
@@ -128,7 +127,6 @@ public class StatusEffect : ScriptableObject
 
     public virtual void Setup(Character character)
     {
-        m_character = character;
     }
 
     public virtual void UpdateStatusEffect(float dt)

@@ -55,7 +55,6 @@ namespace RestedBrews.Example
         {
             GameObject item = new GameObject(name);
             ItemDrop drop = item.AddComponent<ItemDrop>();
-            drop.m_itemData.m_shared.m_name = "$item_" + name.ToLowerInvariant();
             drop.m_itemData.m_shared.m_itemType = type;
             if (color != null)
             {

@@ -199,8 +199,8 @@ namespace Jotunn.Managers
                 recipe.m_minStationLevel = item.Config.MinStationLevel;
                 recipe.m_enabled = item.Config.Enabled;
                 recipe.m_resources = item.Config.Requirements
-                    .Where(requirement => db.GetItemPrefab(requirement.Key) != null)
-                    .Select(requirement => new Piece.Requirement { m_resItem = db.GetItemPrefab(requirement.Key).GetComponent<ItemDrop>(), m_amount = requirement.Value, m_recover = true })
+                    .Select(requirement => new Piece.Requirement { m_resItem = db.GetItemPrefab(requirement.Key)?.GetComponent<ItemDrop>(), m_amount = requirement.Value, m_recover = true })
+                    .Where(requirement => requirement.m_resItem != null)
                     .ToArray();
                 db.m_recipes.Add(recipe);
                 item.Recipe = new CustomRecipe(recipe);

@@ -21,9 +21,9 @@ namespace RestedBrews
                 return;
             }
             float want = BrewTiers.All[brew.TierIndex].DurationSeconds();
-            // Either test refuses the drink: a brew of at least this length already recorded, or
-            // Rested time left that already covers it.
-            if (SE_RestedBrew.ActiveBrewDuration(rested) >= want || rested.GetRemaningTime() >= want)
+            // Only the Rested time left refuses the drink, so a brew's Rested that is running out
+            // can be refreshed.
+            if (rested.GetRemaningTime() >= want)
             {
                 __instance.Message(MessageHud.MessageType.Center, "You are already well rested");
                 __result = false;

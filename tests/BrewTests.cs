@@ -87,12 +87,14 @@ namespace RestedBrews.Tests
         }
 
         [Fact]
-        public void Drink_is_refused_when_a_brew_or_the_Rested_left_already_covers_it()
+        public void Drink_is_refused_only_while_the_Rested_left_covers_it()
         {
             Host.Drink(BrewTiers.All[0]);
-            Host.Pass(60);
             string output = World.Capture(() => Assert.False(Host.Drink(BrewTiers.All[0])));
             Assert.Contains("[HUD Center] You are already well rested", output);
+            Host.Pass(19 * 60);
+            Assert.True(Host.Drink(BrewTiers.All[0]));
+            Assert.Equal(20f, Host.RestedMinutesLeft(), 3);
             World.Restore();
 
             Host.Player.m_comfortLevel = 40;

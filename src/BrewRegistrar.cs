@@ -136,8 +136,7 @@ namespace RestedBrews
         private static void AddLocalization(BrewTier tier)
         {
             CustomLocalization localization = LocalizationManager.Instance.GetLocalization();
-            string english = "English";
-            localization.AddTranslation(ref english, new Dictionary<string, string>
+            localization.AddTranslation("English", new Dictionary<string, string>
             {
                 { tier.Token, tier.DisplayName },
                 {

@@ -124,7 +124,7 @@ namespace Jotunn.Entities
     {
         private readonly Dictionary<string, string> m_texts = new Dictionary<string, string>();
 
-        public void AddTranslation(ref string language, Dictionary<string, string> tokens)
+        public void AddTranslation(in string language, Dictionary<string, string> tokens)
         {
             foreach (KeyValuePair<string, string> token in tokens)
             {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace RestedBrews.Tests
 {
-    // One test a job, J1 to J8.
+    // One test a job.
     public class BrewTests : WorldTest
     {
         [Fact]

@@ -49,7 +49,7 @@ namespace RestedBrews
 
         /// <summary>
         /// Remembers which Rested instance a brew last extended and for how long, so the fire pause
-        /// and the drink check touch only brew-granted Rested.
+        /// touches only brew-granted Rested.
         /// </summary>
         private static StatusEffect s_brewRested;
         private static float s_brewDuration;
